@@ -7,6 +7,7 @@ using Device.Dialpad.Client;
 using Device.Dialpad.Client.DTO;
 using Device.Dialpad.Client.WsDTO;
 using Device.DialPad.Client.DTO;
+using Strings;
 using UC.Common;
 using UC.Common.Branding;
 using UC.Common.Contacts;
@@ -20,6 +21,7 @@ using UC.Common.Logging;
 using UC.Common.Misc;
 using UC.Common.Networking;
 using UC.Common.OAuth;
+using Contact = UC.Common.Contacts.Contact;
 
 namespace Device.Dialpad;
 
@@ -93,7 +95,7 @@ public class DialpadDevice : DeviceBase
 
 		public override Task<PeerProfile> FetchPeerProfile(Peer peer)
 		{
-			string imageUrl = peer.ExtraFields?.GetValueOrDefault(ah.bb.G());
+			string imageUrl = peer.ExtraFields?.GetValueOrDefault(StringTable.CachedText12());
 			if (imageUrl == null)
 			{
 				return Task.FromResult((PeerProfile)null);
@@ -124,7 +126,7 @@ public class DialpadDevice : DeviceBase
 		{
 			string email = user.Emails?.FirstOrDefault();
 			string phone = user.PhoneNumbers?.FirstOrDefault();
-			return new Peer(this, user.Id, base.Device.CreateContact(new ContactInfo(phone, user.FirstName + ah.bb.g() + user.LastName, null)), email, null, contactIsServer: false, UC.Common.Utils.DictionaryUtils.CreateDictionaryAndAdd(ah.bb.G(), user.ImageUrl.ToString()));
+			return new Peer(this, user.Id, base.Device.CreateContact(new ContactInfo(phone, user.FirstName + StringTable.CachedText13() + user.LastName, null)), email, null, contactIsServer: false, UC.Common.Utils.DictionaryUtils.CreateDictionaryAndAdd(StringTable.CachedText12(), user.ImageUrl.ToString()));
 		}
 
 		private Task<PeerProfile> LoadMyProfile(DialpadSession session)
@@ -151,12 +153,12 @@ public class DialpadDevice : DeviceBase
 			{
 				DaysAgoStart = 10L,
 				DaysAgoEnd = 0L,
-				ExportType = ah.bb.z(),
+				ExportType = StringTable.CachedText51(),
 				IsToday = false,
-				StatType = ah.bb.aA(),
-				TargetType = ah.bb.T(),
+				StatType = StringTable.CachedText52(),
+				TargetType = StringTable.CachedText38(),
 				TargetId = session.Owner.Id,
-				Timezone = ah.bb.aa()
+				Timezone = StringTable.CachedText53()
 			};
 			StatsInitiateResponseDto initiateResult = await session.Client.StatsInitiate(dto);
 			List<CallHistoryItem> list = new List<CallHistoryItem>();
@@ -170,16 +172,16 @@ public class DialpadDevice : DeviceBase
 				}
 				string csv = await session.Client.HttpClient.GetStringAsync(statsResult.DownloadUrl);
 				CsvFile file = CsvFile.ParseString(csv, ',', true);
-				list.AddRange(file.Lines.Select(delegate(string[] _, int row)
+				list.AddRange(file.Lines.Select(delegate(string[] line, int row)
 				{
-					string callId = file[row, ah.bb.aB()];
-					DateTime startTime = DateTime.Parse(file[row, ah.bb.ab()]);
-					DateTime endTime = DateTime.Parse(file[row, ah.bb.aC()]);
-					CallDirection direction = (file[row, ah.bb.ac()].Equals(ah.bb.H(), StringComparison.OrdinalIgnoreCase) ? CallDirection.In : CallDirection.Out);
-					string name = file[row, ah.bb.aD()];
-					_ = file[row, ah.bb.ad()];
+					string callId = file[row, StringTable.CachedText54()];
+					DateTime startTime = DateTime.Parse(file[row, StringTable.CachedText55()]);
+					DateTime endTime = DateTime.Parse(file[row, StringTable.CachedText56()]);
+					CallDirection direction = (file[row, StringTable.CachedText57()].Equals(StringTable.CachedText14(), StringComparison.OrdinalIgnoreCase) ? CallDirection.In : CallDirection.Out);
+					string name = file[row, StringTable.CachedText58()];
+					_ = file[row, StringTable.CachedText59()];
 					TimeSpan duration = endTime - startTime;
-					string phone = file[row, ah.bb.aE()];
+					string phone = file[row, StringTable.CachedText60()];
 					Contact contact = base.Device.CreateContact(new ContactInfo(phone, name, null));
 					Contact callerContact = ((direction == CallDirection.Out) ? base.Device.OwnerContactInt : contact);
 					Contact calledContact = ((direction == CallDirection.Out) ? contact : base.Device.OwnerContactInt);
@@ -238,7 +240,7 @@ public class DialpadDevice : DeviceBase
 			{
 				await session.Client.Transfer(call.HostId, new TransferDto
 				{
-					TransferState = ah.bb.ag(),
+					TransferState = StringTable.CachedText65(),
 					TransferToNumber = ((destination.DialString.Length > 6) ? AreaProvider.Default.CreateNumber(destination.DialString, (base.Device.OwnerContactExt as ExternalContact)?.Number?.Area).E164 : destination.DialString)
 				});
 				return Task.CompletedTask;
@@ -302,7 +304,7 @@ public class DialpadDevice : DeviceBase
 				base.CallHub.RemoveCallByHostId(callId, true);
 				return;
 			}
-			bool isInbound = callEvent.Direction == ah.bb.H();
+			bool isInbound = callEvent.Direction == StringTable.CachedText14();
 			string callerPhone = (isInbound ? callEvent.Contact?.Phone : callEvent.Target?.Phone);
 			string callerName = (isInbound ? callEvent.Contact?.Name : callEvent.Target?.Name);
 			string calledPhone = (isInbound ? callEvent.Target?.Phone : callEvent.Contact?.Phone);
@@ -329,25 +331,25 @@ public class DialpadDevice : DeviceBase
 		static DialpadTelephonyFeature()
 		{
 			Dictionary<string, CallState> dictionary = new Dictionary<string, CallState>(StringComparer.OrdinalIgnoreCase);
-			dictionary.Add(ah.bb.h(), CallState.Waiting);
-			dictionary.Add(ah.bb.I(), CallState.Ended);
-			dictionary.Add(ah.bb.i(), CallState.Connected);
-			dictionary.Add(ah.bb.J(), CallState.Hold);
-			dictionary.Add(ah.bb.j(), CallState.Dialing);
-			dictionary.Add(ah.bb.K(), CallState.Offering);
-			dictionary.Add(ah.bb.k(), CallState.Hold);
-			dictionary.Add(ah.bb.L(), CallState.Ended);
-			dictionary.Add(ah.bb.l(), CallState.None);
-			dictionary.Add(ah.bb.M(), CallState.None);
-			dictionary.Add(ah.bb.m(), CallState.None);
-			dictionary.Add(ah.bb.N(), CallState.None);
-			dictionary.Add(ah.bb.n(), CallState.None);
-			dictionary.Add(ah.bb.O(), CallState.Ended);
-			dictionary.Add(ah.bb.o(), CallState.Ended);
-			dictionary.Add(ah.bb.P(), CallState.None);
-			dictionary.Add(ah.bb.p(), CallState.None);
-			dictionary.Add(ah.bb.Q(), CallState.None);
-			dictionary.Add(ah.bb.q(), CallState.None);
+			dictionary.Add(StringTable.CachedText15(), CallState.Waiting);
+			dictionary.Add(StringTable.CachedText16(), CallState.Ended);
+			dictionary.Add(StringTable.CachedText17(), CallState.Connected);
+			dictionary.Add(StringTable.CachedText18(), CallState.Hold);
+			dictionary.Add(StringTable.CachedText19(), CallState.Dialing);
+			dictionary.Add(StringTable.CachedText20(), CallState.Offering);
+			dictionary.Add(StringTable.CachedText21(), CallState.Hold);
+			dictionary.Add(StringTable.CachedText22(), CallState.Ended);
+			dictionary.Add(StringTable.CachedText23(), CallState.None);
+			dictionary.Add(StringTable.CachedText24(), CallState.None);
+			dictionary.Add(StringTable.CachedText25(), CallState.None);
+			dictionary.Add(StringTable.CachedText26(), CallState.None);
+			dictionary.Add(StringTable.CachedText27(), CallState.None);
+			dictionary.Add(StringTable.CachedText28(), CallState.Ended);
+			dictionary.Add(StringTable.CachedText29(), CallState.Ended);
+			dictionary.Add(StringTable.CachedText30(), CallState.None);
+			dictionary.Add(StringTable.CachedText31(), CallState.None);
+			dictionary.Add(StringTable.CachedText32(), CallState.None);
+			dictionary.Add(StringTable.CachedText33(), CallState.None);
 			callStates = dictionary;
 		}
 	}
@@ -424,7 +426,7 @@ public class DialpadDevice : DeviceBase
 			}
 			catch (Exception ex)
 			{
-				Logger.Exception(ex, ah.bb.ae(), ah.bb.u());
+				Logger.Exception(ex, StringTable.CachedText61(), StringTable.CachedText41());
 			}
 		}
 		return null;
@@ -446,10 +448,10 @@ public class DialpadDevice : DeviceBase
 		UserDto ownerDto = null;
 		try
 		{
-			client = new DialpadClient(LoadInfo.AccessToken, async (AccessToken _) => await OAuthFlow.RefreshTokenFromPreferences(DialpadProvider.GetOAuthParams(), ah.bb.a()), ah.bb.R(), HttpClientFactory.Default.CreateHttpClient(CreateLoggingHandler));
-			ownerDto = await client.GetUser(ah.bb.r());
+			client = new DialpadClient(LoadInfo.AccessToken, async (AccessToken _) => await OAuthFlow.RefreshTokenFromPreferences(DialpadProvider.GetOAuthParams(), StringTable.CachedText1()), StringTable.CachedText34(), HttpClientFactory.Default.CreateHttpClient(CreateLoggingHandler));
+			ownerDto = await client.GetUser(StringTable.CachedText35());
 			Uri uri = new Uri(Branding.Login.WebsocketServer.Value);
-			Uri webhookUri = new Uri(ah.bb.S() + uri.Host + ah.bb.s());
+			Uri webhookUri = new Uri(StringTable.CachedText36() + uri.Host + StringTable.CachedText37());
 			WebhookListResponseDto webhooksResult = await client.GetWebhooks();
 			WebhookDto webhookDto = webhooksResult.Items.ToEnumerableWithNullCheck().FirstOrDefault((WebhookDto _) => _.HookUrl.Host.Equals(webhookUri.Host, StringComparison.OrdinalIgnoreCase));
 			if (webhookDto == null)
@@ -465,8 +467,8 @@ public class DialpadDevice : DeviceBase
 					GroupCallsOnly = false,
 					WebhookId = webhookDto.Id,
 					TargetId = ownerDto.Id,
-					TargetType = ah.bb.T(),
-					CallStates = new string[1] { ah.bb.t() }
+					TargetType = StringTable.CachedText38(),
+					CallStates = new string[1] { StringTable.CachedText39() }
 				});
 			}
 			ws = new DialpadWsClient(Branding.Login.WebsocketServer.Value, LogReceived);
@@ -478,7 +480,7 @@ public class DialpadDevice : DeviceBase
 		}
 		catch (Exception ex)
 		{
-			Logger.Exception(ex, ah.bb.U(), ah.bb.u());
+			Logger.Exception(ex, StringTable.CachedText40(), StringTable.CachedText41());
 			client?.Dispose();
 			ws?.Dispose();
 			throw;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Device.Dialpad.Client;
+using Strings;
 using UC.Common;
 using UC.Common.Core;
 using UC.Common.Device;
@@ -14,7 +15,7 @@ namespace Device.Dialpad
     {
         public const string Tag = "Dialpad";
 
-        public string Id => ah.bb.A();
+        public string Id => StringTable.CachedText0();
 
         public static OAuthParams GetOAuthParams()
         {
@@ -24,9 +25,9 @@ namespace Device.Dialpad
         {
             return OAuthFlow.ExecuteWithOAuthTokenFromPreferences(async token =>
             {
-                using (var client = new DialpadClient(credentials.AccessToken, null, ah.bb.R(), null))
+                using (var client = new DialpadClient(credentials.AccessToken, null, StringTable.CachedText34(), null))
                 {
-                    var user = await client.GetUser(ah.bb.r());
+                    var user = await client.GetUser(StringTable.CachedText35());
 
                     string externalTel = user.PhoneNumbers[0];
                     return new UserProfile
@@ -34,23 +35,23 @@ namespace Device.Dialpad
                         UserId = user.Id,
                         ExternalTel = externalTel,
                         InternalTel = externalTel,
-                        Name = string.Join(ah.bb.g(), user.FirstName, user.LastName),
+                        Name = string.Join(StringTable.CachedText13(), user.FirstName, user.LastName),
                         Email = user.Emails[0]
                     };
                 }
             },
-                                                                  GetOAuthParams(), ah.bb.a(), true, null, true);
+                                                                  GetOAuthParams(), StringTable.CachedText1(), true, null, true);
         }
 
         public Task<DeviceProfile[]> GetDeviceProfiles(LoginCredentials creds)
         {
             return OAuthFlow.ExecuteWithOAuthTokenFromPreferences(async token =>
             {
-                using (var client = new DialpadClient(creds.AccessToken, null, ah.bb.R(), null))
+                using (var client = new DialpadClient(creds.AccessToken, null, StringTable.CachedText34(), null))
                 {
-                    var devices = await client.GetUserDevices(ah.bb.r());
+                    var devices = await client.GetUserDevices(StringTable.CachedText35());
 
-                    return new[] {new DeviceProfile(ah.bb.a())
+                    return new[] {new DeviceProfile(StringTable.CachedText1())
                     {
                         Username = creds.Username,
                         Server = creds.Server,
@@ -61,18 +62,18 @@ namespace Device.Dialpad
                     }
                     };
                 }
-            }, GetOAuthParams(), ah.bb.a(), true, null, true);
+            }, GetOAuthParams(), StringTable.CachedText1(), true, null, true);
         }
 
         private string GetEndpointName(string type, string displayName)
         {
-            if (type == ah.bb.B())
+            if (type == StringTable.CachedText2())
             {
-                return ah.bb.C() +displayName.Left(3) + ah.bb.c();
+                return StringTable.CachedText4() +displayName.Left(3) + StringTable.CachedText5();
             }
-            if (type == ah.bb.b())
+            if (type == StringTable.CachedText3())
             {
-                return ah.bb.D() + displayName + ah.bb.c();
+                return StringTable.CachedText6() + displayName + StringTable.CachedText5();
             }
             return displayName;
         }
@@ -86,9 +87,9 @@ namespace Device.Dialpad
         {
             return OAuthFlow.ExecuteWithOAuthTokenFromPreferences(async token =>
                 {
-                    using (var client = new DialpadClient(token, null, ah.bb.R(), null))
+                    using (var client = new DialpadClient(token, null, StringTable.CachedText34(), null))
                     {
-                        var user = await client.GetUser(ah.bb.r());
+                        var user = await client.GetUser(StringTable.CachedText35());
                         var result = (LoginCredentials) creds.Clone();
 
                         result.Username = user.Emails[0];
@@ -96,7 +97,7 @@ namespace Device.Dialpad
 
                         return result;
                     }
-                }, GetOAuthParams(), ah.bb.a(), true, null, true);
+                }, GetOAuthParams(), StringTable.CachedText1(), true, null, true);
         }
     }
 }
