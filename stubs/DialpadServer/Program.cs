@@ -35,6 +35,7 @@ public class Leg
     public DateTime Started { get; init; }
     public DateTime? Ended { get; set; }
     public string State { get; set; }
+    public string DeviceId { get; set; }
 }
 
 public class Server
@@ -70,6 +71,8 @@ public class Server
     public Webhook[] Webhooks { get { lock (sync) return webhooks.ToArray(); } }
 
     public Subscription[] Subscriptions { get { lock (sync) return subscriptions.ToArray(); } }
+
+    public int WebsocketClients => Clients().Length;
 
     public static async Task Main(string[] args)
     {
@@ -183,7 +186,7 @@ public class Server
             {
                 return Results.BadRequest(new { error = "unknown user or device, or the device is not the user's" });
             }
-            return Results.Json(new { call_id = MakeCall(user, (string)body["phone_number"]).ToString() });
+            return Results.Json(new { call_id = MakeCall(user, deviceId, (string)body["phone_number"]).ToString() });
         });
         api.MapPost("/call/{id}/transfer", (long id, JsonObject body) =>
         {
@@ -218,13 +221,14 @@ public class Server
     }
 
     /// <summary>Places a call for the user; a number of another user rings that user. Answers the caller's leg id.</summary>
-    public long MakeCall(User user, string number)
+    public long MakeCall(User user, string deviceId, string number)
     {
         lock (sync)
         {
             long group = NextId();
             User callee = UserByNumber(number);
             Leg leg = AddLeg(group, user, "outbound", callee?.Name ?? number, number, callee?.Emails[0] ?? "", "calling");
+            leg.DeviceId = deviceId;
             if (callee != null)
             {
                 AddLeg(group, callee, "inbound", user.Name, user.PhoneNumbers[0], user.Emails[0], "ringing");
