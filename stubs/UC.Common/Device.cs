@@ -70,7 +70,7 @@ namespace UC.Common.Device
 
     public abstract class DeviceBase
     {
-        public static TimeSpan KeepAliveInterval = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan KeepAliveInterval = TimeSpan.FromSeconds(30);
 
         private readonly KeepAliveState keepAliveState = new KeepAliveState();
 

@@ -17,9 +17,9 @@ namespace UC.Common.Misc
     /// </summary>
     public class AsyncLocked<T>
     {
-        public static TimeSpan Timeout = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
-        public static TimeSpan ShortTimeout = TimeSpan.FromSeconds(15);
+        private static readonly TimeSpan ShortTimeout = TimeSpan.FromSeconds(15);
 
         private readonly AsyncReaderWriterLock readerWriterLock = new AsyncReaderWriterLock();
 
