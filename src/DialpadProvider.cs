@@ -25,7 +25,7 @@ namespace Device.Dialpad
         {
             return OAuthFlow.ExecuteWithOAuthTokenFromPreferences(async token =>
             {
-                using (var client = new DialpadClient(credentials.AccessToken, null, StringTable.CachedText34(), null))
+                using (var client = new DialpadClient(token, null, StringTable.CachedText34(), null))
                 {
                     var user = await client.GetUser(StringTable.CachedText35());
 
@@ -47,7 +47,7 @@ namespace Device.Dialpad
         {
             return OAuthFlow.ExecuteWithOAuthTokenFromPreferences(async token =>
             {
-                using (var client = new DialpadClient(creds.AccessToken, null, StringTable.CachedText34(), null))
+                using (var client = new DialpadClient(token, null, StringTable.CachedText34(), null))
                 {
                     var devices = await client.GetUserDevices(StringTable.CachedText35());
 

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Device.Dialpad.Client;
 using UC.Common;
 using UC.Common.Core;
 using UC.Common.Device;
@@ -58,11 +59,23 @@ namespace Device.Dialpad.Tests
         }
 
         [Fact]
+        public async Task ProfileAndEndpointsUseTheFlowsTokenOverAStaleOne()
+        {
+            var stale = new LoginCredentials { AccessToken = new AccessToken("alice-expired") };
+
+            Assert.Equal("5001", (await provider.GetUserProfile(stale)).UserId);
+            Assert.Equal(3, Assert.Single(await provider.GetDeviceProfiles(stale)).DialingEndpoints.Length);
+        }
+
+        [Fact]
         public async Task ExpiredTokenWithoutRefresherFails()
         {
-            var error = await Assert.ThrowsAsync<HttpRequestException>(() => provider.GetUserProfile(new LoginCredentials { AccessToken = new AccessToken("alice-expired") }));
+            using (var client = new DialpadClient(new AccessToken("alice-expired")))
+            {
+                var error = await Assert.ThrowsAsync<HttpRequestException>(() => client.GetUser("5001"));
 
-            Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
+            }
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Device.Dialpad.Client.DTO
             public string CalleeNumber { get; set; }
 
             [JsonProperty("callee_number_type")]
-            public int CalleeNumberType { get; set; }
+            public string CalleeNumberType { get; set; }
 
             [JsonProperty("callee_name")]
             public string CalleeName { get; set; }
