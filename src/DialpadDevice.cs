@@ -453,13 +453,13 @@ public class DialpadDevice : DeviceBase
 			Uri uri = new Uri(Branding.Login.WebsocketServer.Value);
 			Uri webhookUri = new Uri(StringTable.CachedText36() + uri.Host + StringTable.CachedText37());
 			WebhookListResponseDto webhooksResult = await client.GetWebhooks();
-			WebhookDto webhookDto = webhooksResult.Items.ToEnumerableWithNullCheck().FirstOrDefault((WebhookDto _) => _.HookUrl.Host.Equals(webhookUri.Host, StringComparison.OrdinalIgnoreCase));
+			WebhookDto webhookDto = webhooksResult.Items.ToEnumerableWithNullCheck().FirstOrDefault((WebhookDto webhook) => webhook.HookUrl.Host.Equals(webhookUri.Host, StringComparison.OrdinalIgnoreCase));
 			if (webhookDto == null)
 			{
 				webhookDto = await client.CreateWebhook(webhookUri);
 			}
 			SubscriptionListResponseDto subscriptionsResult = await client.GetSubscriptions(ownerDto.Id);
-			if (subscriptionsResult.Items.ToEnumerableWithNullCheck().FirstOrDefault((SubscriptionDto _) => _.Webhook?.Id == webhookDto?.Id) == null)
+			if (subscriptionsResult.Items.ToEnumerableWithNullCheck().FirstOrDefault((SubscriptionDto subscription) => subscription.Webhook?.Id == webhookDto?.Id) == null)
 			{
 				await client.CreateSubscription(new CreateSubscriptionDto
 				{
