@@ -30,16 +30,16 @@ namespace Device.Dialpad.Client
             return DictionaryUtils.CreateStringDictionaryAndAdd("Authorization", "Bearer " + token);
         }
 
-        public System.Threading.Tasks.Task<Device.DialPad.Client.DTO.MakeCallResponseDto> MakeCall(Device.Dialpad.Client.DTO.MakeCallDto initiateCallDto)
+        public Task<MakeCallResponseDto> MakeCall(MakeCallDto initiateCallDto)
         {
-            return this.ExecuteWithAccessToken<Device.DialPad.Client.DTO.MakeCallResponseDto>(token =>
-                HttpClient.PostJsonForResultAs<Device.DialPad.Client.DTO.MakeCallResponseDto>(BaseUrl + "/call", (object)initiateCallDto, CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<MakeCallResponseDto>(token =>
+                HttpClient.PostJsonForResultAs<MakeCallResponseDto>(BaseUrl + "/call", (object)initiateCallDto, CreateAuthorizationHeaders(token)));
         }
 
-        public System.Threading.Tasks.Task<Device.DialPad.Client.DTO.TransferResponseDto> Transfer(string id, Device.DialPad.Client.DTO.TransferDto transferDto)
+        public Task<TransferResponseDto> Transfer(string id, TransferDto transferDto)
         {
-            return this.ExecuteWithAccessToken<Device.DialPad.Client.DTO.TransferResponseDto>(token =>
-                HttpClient.PostJsonForResultAs<Device.DialPad.Client.DTO.TransferResponseDto>(BaseUrl + "/call/" + id + "/transfer", (object)transferDto, CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<TransferResponseDto>(token =>
+                HttpClient.PostJsonForResultAs<TransferResponseDto>(BaseUrl + "/call/" + id + "/transfer", (object)transferDto, CreateAuthorizationHeaders(token)));
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Device.Dialpad.Client
         /// </summary>
         /// <param name="statsInitiateDto">Model with the parameters for the stats report.</param>
         /// <returns>A task that returns the response of the initiated stats request.</returns>
-        public System.Threading.Tasks.Task<StatsInitiateResponseDto> StatsInitiate(StatsInitiateDto statsInitiateDto)
+        public Task<StatsInitiateResponseDto> StatsInitiate(StatsInitiateDto statsInitiateDto)
         {
             return this.ExecuteWithAccessToken<StatsInitiateResponseDto>(token =>
                 HttpClient.PostJsonForResultAs<StatsInitiateResponseDto>(BaseUrl + "/stats", (object)statsInitiateDto, CreateAuthorizationHeaders(token)));
@@ -58,7 +58,7 @@ namespace Device.Dialpad.Client
         /// </summary>
         /// <param name="statsId">The id of the already initiated stats request.</param>
         /// <returns>A task containing the result model of the stats request.</returns>
-        public System.Threading.Tasks.Task<StatsResultDto> GetStatsResult(string statsId)
+        public Task<StatsResultDto> GetStatsResult(string statsId)
         {
             return this.ExecuteWithAccessToken<StatsResultDto>(token =>
                 HttpClient.GetForResultAs<StatsResultDto>(BaseUrl + "/stats/" + statsId, CreateAuthorizationHeaders(token)));
@@ -69,10 +69,10 @@ namespace Device.Dialpad.Client
         /// </summary>
         /// <param name="user">Dialpad user Id (default = 'me').</param>
         /// <returns>A task that contains a user device list.</returns>
-        public System.Threading.Tasks.Task<Device.Dialpad.Client.DTO.UserDevicesDto> GetUserDevices(string user = "me")
+        public Task<UserDevicesDto> GetUserDevices(string user = "me")
         {
-            return this.ExecuteWithAccessToken<Device.Dialpad.Client.DTO.UserDevicesDto>(token =>
-                HttpClient.GetForResultAs<Device.Dialpad.Client.DTO.UserDevicesDto>(BaseUrl + "/users/" + user + "/devices", CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<UserDevicesDto>(token =>
+                HttpClient.GetForResultAs<UserDevicesDto>(BaseUrl + "/users/" + user + "/devices", CreateAuthorizationHeaders(token)));
         }
 
         /// <summary>
@@ -80,51 +80,51 @@ namespace Device.Dialpad.Client
         /// </summary>
         /// <param name="user">Dialpad user Id (default = 'me').</param>
         /// <returns>A task that contains a User model.</returns>
-        public System.Threading.Tasks.Task<Device.Dialpad.Client.DTO.UserDto> GetUser(string user = "me")
+        public Task<UserDto> GetUser(string user = "me")
         {
-            return this.ExecuteWithAccessToken<Device.Dialpad.Client.DTO.UserDto>(token =>
-                HttpClient.GetForResultAs<Device.Dialpad.Client.DTO.UserDto>(BaseUrl + "/users/" + user, CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<UserDto>(token =>
+                HttpClient.GetForResultAs<UserDto>(BaseUrl + "/users/" + user, CreateAuthorizationHeaders(token)));
         }
 
         /// <summary>
         /// Gets list of users
         /// </summary>
         /// <returns>A task that contains a list of users.</returns>
-        public System.Threading.Tasks.Task<Device.Dialpad.Client.DTO.UsersDto> GetUsers()
+        public Task<UsersDto> GetUsers()
         {
-            return this.ExecuteWithAccessToken<Device.Dialpad.Client.DTO.UsersDto>(token =>
-                HttpClient.GetForResultAs<Device.Dialpad.Client.DTO.UsersDto>(BaseUrl + "/users", CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<UsersDto>(token =>
+                HttpClient.GetForResultAs<UsersDto>(BaseUrl + "/users", CreateAuthorizationHeaders(token)));
         }
 
-        public System.Threading.Tasks.Task<Device.DialPad.Client.DTO.WebhookListResponseDto> GetWebhooks()
+        public Task<WebhookListResponseDto> GetWebhooks()
         {
-            return this.ExecuteWithAccessToken<Device.DialPad.Client.DTO.WebhookListResponseDto>(token =>
-                HttpClient.GetForResultAs<Device.DialPad.Client.DTO.WebhookListResponseDto>(BaseUrl + "/webhooks", CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<WebhookListResponseDto>(token =>
+                HttpClient.GetForResultAs<WebhookListResponseDto>(BaseUrl + "/webhooks", CreateAuthorizationHeaders(token)));
         }
 
-        public System.Threading.Tasks.Task<Device.DialPad.Client.DTO.WebhookDto> CreateWebhook(System.Uri url)
+        public Task<WebhookDto> CreateWebhook(Uri url)
         {
-            Device.DialPad.Client.DTO.CreateWebhookDto createWebhookDto = new Device.DialPad.Client.DTO.CreateWebhookDto
+            CreateWebhookDto createWebhookDto = new CreateWebhookDto
             {
                 HookUrl = url.ToString()
             };
-            return this.ExecuteWithAccessToken<Device.DialPad.Client.DTO.WebhookDto>(token =>
-                HttpClient.PostJsonForResultAs<Device.DialPad.Client.DTO.WebhookDto>(BaseUrl + "/webhooks", (object)createWebhookDto, CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<WebhookDto>(token =>
+                HttpClient.PostJsonForResultAs<WebhookDto>(BaseUrl + "/webhooks", (object)createWebhookDto, CreateAuthorizationHeaders(token)));
         }
 
-        public System.Threading.Tasks.Task<Device.DialPad.Client.DTO.SubscriptionListResponseDto> GetSubscriptions(string userId)
+        public Task<SubscriptionListResponseDto> GetSubscriptions(string userId)
         {
-            return this.ExecuteWithAccessToken<Device.DialPad.Client.DTO.SubscriptionListResponseDto>(token =>
-                HttpClient.GetForResultAs<Device.DialPad.Client.DTO.SubscriptionListResponseDto>(BaseUrl + "/subscriptions?user_id=" + userId, CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<SubscriptionListResponseDto>(token =>
+                HttpClient.GetForResultAs<SubscriptionListResponseDto>(BaseUrl + "/subscriptions?user_id=" + userId, CreateAuthorizationHeaders(token)));
         }
 
-        public System.Threading.Tasks.Task<Device.DialPad.Client.DTO.SubscriptionDto> CreateSubscription(Device.DialPad.Client.DTO.CreateSubscriptionDto createSubscriptionDto)
+        public Task<SubscriptionDto> CreateSubscription(CreateSubscriptionDto createSubscriptionDto)
         {
-            return this.ExecuteWithAccessToken<Device.DialPad.Client.DTO.SubscriptionDto>(token =>
-                HttpClient.PostJsonForResultAs<Device.DialPad.Client.DTO.SubscriptionDto>(BaseUrl + "/subscriptions", (object)createSubscriptionDto, CreateAuthorizationHeaders(token)));
+            return this.ExecuteWithAccessToken<SubscriptionDto>(token =>
+                HttpClient.PostJsonForResultAs<SubscriptionDto>(BaseUrl + "/subscriptions", (object)createSubscriptionDto, CreateAuthorizationHeaders(token)));
         }
 
-        public async System.Threading.Tasks.Task<RawImage> FetchAvatar(System.Uri url)
+        public async Task<RawImage> FetchAvatar(Uri url)
         {
             using (HttpResponseMessage response = await this.HttpClient.GetAsync(url))
             {
@@ -139,7 +139,7 @@ namespace Device.Dialpad.Client
             }
         }
 
-        public System.Net.Http.HttpClient HttpClient
+        public HttpClient HttpClient
         {
             get
             {
@@ -155,7 +155,7 @@ namespace Device.Dialpad.Client
             }
         }
 
-        public DialpadClient(UC.Common.Core.AccessToken accessToken, RefreshTokenDelegate tokenRefresher = null, string baseUrl = "https://dialpad.com/api/v2", HttpClient httpClient = null)
+        public DialpadClient(AccessToken accessToken, RefreshTokenDelegate tokenRefresher = null, string baseUrl = "https://dialpad.com/api/v2", HttpClient httpClient = null)
         {
             this.baseUrl = baseUrl;
             this.tokenRefresher = tokenRefresher;
