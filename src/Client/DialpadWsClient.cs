@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Device.Dialpad.Client.WsDTO;
 using Newtonsoft.Json.Linq;
 using Websocket.Client;
 
@@ -9,7 +10,7 @@ namespace Device.Dialpad.Client
     public class DialpadWsClient
     {
         public const int PendingWaitTimeout = 5000;
-        private readonly Websocket.Client.WebsocketClient client;
+        private readonly WebsocketClient client;
 
         private OnMessageDelegate messageHandler;
 
@@ -17,7 +18,7 @@ namespace Device.Dialpad.Client
         {
             try
             {
-                object callEvent = JObject.Parse(text).ToObject(typeof(global::Device.Dialpad.Client.WsDTO.CallEventDto));
+                object callEvent = JObject.Parse(text).ToObject(typeof(CallEventDto));
                 if (callEvent == null)
                 {
                     return;
@@ -30,7 +31,7 @@ namespace Device.Dialpad.Client
             }
         }
 
-        public System.Uri Url
+        public Uri Url
         {
             get
             {
@@ -50,20 +51,20 @@ namespace Device.Dialpad.Client
             }
         }
 
-        public DialpadWsClient(string url, System.Action<string> received = null)
+        public DialpadWsClient(string url, Action<string> received = null)
         {
-            client = new Websocket.Client.WebsocketClient(new System.Uri(url), null)
+            client = new WebsocketClient(new Uri(url), null)
             {
                 IsReconnectionEnabled = false
             };
-            this.client.MessageReceived.Subscribe(new System.Action<Websocket.Client.ResponseMessage>(message =>
+            this.client.MessageReceived.Subscribe(message =>
             {
                 received?.Invoke(message.Text);
                 this.HandleMessage(message.Text);
-            }));
+            });
         }
 
-        public async System.Threading.Tasks.Task Connect()
+        public async Task Connect()
         {
             await this.client.StartOrFail();
         }
@@ -73,9 +74,9 @@ namespace Device.Dialpad.Client
             client?.Dispose();
         }
 
-        public System.Threading.Tasks.Task Disconnect()
+        public Task Disconnect()
         {
-            return client?.Stop(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "") ?? System.Threading.Tasks.Task.CompletedTask;
+            return client?.Stop(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "") ?? Task.CompletedTask;
         }
 
         public delegate void OnMessageDelegate(object obj);
